@@ -1,7 +1,5 @@
 using System;
 using System.Net;
-using GalaxkeyCore.Objects;
-using GalaxkeyCore;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 
@@ -384,6 +382,8 @@ namespace CommunicationLayer_GWPAuth
 
             m_bCertificateError = false;
             MyPolicy objPolicy = new MyPolicy();
+            objPolicy.lstAllowedCertificates = lstAllowedCertificates;
+            ServicePointManager.CertificatePolicy = objPolicy;
 
             try
             {
@@ -471,10 +471,10 @@ namespace CommunicationLayer_GWPAuth
                 objEventArgs.m_strResultData = "";
                 objEventArgs.m_bResult = false;
 
-                // Only SSL/TLS channel failures that carry an inner exception are flagged as
-                // certificate errors. In that case objPolicy.errCert is copied into
-                // ErrorCertificate.
-                if (ex.Message.Contains("SSL/TLS") && ex.InnerException != null)
+                // Only secure channel failures that carry an inner exception are flagged as
+                // certificate errors: "SSL/TLS" in .NET Framework's wording, "TrustFailure" in
+                // Mono's. In that case objPolicy.errCert is copied into ErrorCertificate.
+                if ((ex.Message.Contains("SSL/TLS") || ex.Message.Contains("TrustFailure")) && ex.InnerException != null)
                 {
                    ErrorCertificate= objPolicy.errCert;
                    m_bCertificateError = true;
