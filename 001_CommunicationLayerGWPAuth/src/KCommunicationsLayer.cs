@@ -203,6 +203,7 @@ namespace CommunicationLayer_GWPAuth
                 m_objEventArgs.m_bResult = false;
             }
 
+            e.Cancel = m_objBackgroundWorker.CancellationPending;
         }
 
         void m_objBackgroundWorker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
@@ -216,7 +217,7 @@ namespace CommunicationLayer_GWPAuth
         /// </summary>
         void m_objBackgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            if (!m_objBackgroundWorker.CancellationPending)
+            if (!e.Cancelled)
             {
                 m_CallbackFunction(this, m_objEventArgs);
             }
