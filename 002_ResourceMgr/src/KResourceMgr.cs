@@ -37,11 +37,10 @@ namespace ResourceMgr
                 strRetVal = m_objResourceMgr.GetString(strKey);
                 if ((null != lstArguments) && (lstArguments.Count > 0))
                 {
-                    for (int bar = 0; bar < lstArguments.Count; ++bar)
+                    for (int bar = lstArguments.Count - 1; bar >= 0; --bar)
                     { // Cause finger style substitution %1 %2 %3 e.g. file not found
-                        // Placeholders are replaced in order, so "%1" also matches the start of
-                        // "%10". With ten or more arguments, "%10" becomes the first argument
-                        // followed by "0".
+                        // Placeholders are replaced from the highest number down, so "%10" is
+                        // replaced before "%1" could match its start.
                         strRetVal = strRetVal.Replace("%" + (bar + 1).ToString(), lstArguments[bar]);
                     }
                 }
@@ -116,11 +115,11 @@ namespace ResourceMgr
             catch  // Use uk as default
             {
 				{
-					// The fallback always uses the "Resources" directory, not the configured one.
+					// The fallback uses the configured directory.
 					// If this also fails, the exception leaves the constructor or setter.
 					strResMgrName = m_strApplicationName + ".en_GB";
 					m_objResourceMgr = ResourceManager.CreateFileBasedResourceManager(strResMgrName,
-						"Resources", null);
+						m_strResourceDir, null);
 				}
             }
         }
