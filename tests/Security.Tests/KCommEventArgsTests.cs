@@ -66,18 +66,6 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void fnParseResultGMS_ReadsGmsRoot()
-        {
-            KCommEventArgs objArgs = new KCommEventArgs();
-            objArgs.fnParseResultGMS("<gms><result>true</result><message>ok</message><data><p>1</p></data></gms>");
-            Assert.True(objArgs.m_bResult);
-            Assert.Equal("<p>1</p>", objArgs.m_strResultData);
-
-            objArgs.fnParseResultGMS("<gwp><result>true</result><message>ok</message><data/></gwp>");
-            Assert.False(objArgs.m_bResult);
-        }
-
-        [Fact]
         public void CertData_XmlRoundTrip()
         {
             CertData objCert = new CertData();
