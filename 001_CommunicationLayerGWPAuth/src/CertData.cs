@@ -86,7 +86,7 @@ namespace CommunicationLayer_GWPAuth
             }
             catch (Exception ex)
             {
-
+                bRetVal = false;
             }
             return bRetVal;
         }

@@ -35,6 +35,10 @@ namespace ResourceMgr
             try
             {
                 strRetVal = m_objResourceMgr.GetString(strKey);
+                if (null == strRetVal)
+                {
+                    strRetVal = strKey;
+                }
                 if ((null != lstArguments) && (lstArguments.Count > 0))
                 {
                     for (int bar = lstArguments.Count - 1; bar >= 0; --bar)
@@ -46,7 +50,7 @@ namespace ResourceMgr
                 }
             }
             catch (Exception) { }
-            // Unlike the single-key overload, a missing key returns null or "" here, not the key.
+            // A missing key returns the key itself, as in the single-key overload.
             return strRetVal;
         }
         public String fnGetResourceString(String strKey)
