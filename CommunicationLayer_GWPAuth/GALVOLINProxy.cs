@@ -88,7 +88,7 @@ namespace CommunicationLayer_GWPAuth
                 {
                     char [] chDelimiter = { ',', ';', ' ', '|' };
                     
-                    string[] strArray = strProxyBypasslist.Split(chDelimiter, StringSplitOptions.RemoveEmptyEntries);
+                    string[] strBypassHosts = strProxyBypasslist.Split(chDelimiter, StringSplitOptions.RemoveEmptyEntries);
                     string strHost = host.Host;
 
                     if (m_objEventLogger != null)
@@ -96,9 +96,9 @@ namespace CommunicationLayer_GWPAuth
                         m_objEventLogger.fnLog("Checking in bypasslist for proxy, List: " + strProxyBypasslist + ", host: " + strHost, KSecure.KEventLogger.INFORMATION);
                     }
 
-                    foreach (string strProxy in strArray)
+                    foreach (string strBypassHost in strBypassHosts)
                     {
-                        if (strProxy.Equals(strHost, StringComparison.InvariantCultureIgnoreCase))
+                        if (strBypassHost.Equals(strHost, StringComparison.InvariantCultureIgnoreCase))
                         {
                             if (m_objEventLogger != null)
                             {

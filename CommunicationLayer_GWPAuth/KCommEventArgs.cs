@@ -40,11 +40,11 @@ namespace CommunicationLayer_GWPAuth
                 System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
                 xmlDocument.LoadXml(strResult);
                 
-                string strTemp = "";
+                string strResultValue = "";
                 string strMessage = "";
                 string strResultData = "";
 
-                strTemp = xmlDocument.SelectSingleNode("/gwp/result").InnerText;
+                strResultValue = xmlDocument.SelectSingleNode("/gwp/result").InnerText;
                 strMessage = xmlDocument.SelectSingleNode("/gwp/message").InnerText;
                 strResultData = xmlDocument.SelectSingleNode("/gwp/data").InnerXml.ToString();
                 // A CDATA section inside the data element comes back from InnerXml with its
@@ -56,7 +56,7 @@ namespace CommunicationLayer_GWPAuth
 
                 // Any result text other than "false", in any case and including an empty one,
                 // counts as success.
-                if (strTemp.ToLower() == "false")
+                if (strResultValue.ToLower() == "false")
                 {
                     this.m_bResult = false;
                 }
@@ -87,11 +87,11 @@ namespace CommunicationLayer_GWPAuth
                 System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
                 xmlDocument.LoadXml(strResult);
 
-                string strTemp = "";
+                string strResultValue = "";
                 string strMessage = "";
                 string strResultData = "";
 
-                strTemp = xmlDocument.SelectSingleNode("/gwp/result").InnerText;
+                strResultValue = xmlDocument.SelectSingleNode("/gwp/result").InnerText;
                 strMessage = xmlDocument.SelectSingleNode("/gwp/message").InnerText;
                 strResultData = "";
                 if (xmlDocument.SelectSingleNode("gwp/data/gwp/response") != null)
@@ -100,7 +100,7 @@ namespace CommunicationLayer_GWPAuth
                 }
 
 
-                if (strTemp.ToLower() == "false")
+                if (strResultValue.ToLower() == "false")
                 {
                     this.m_bResult = false;
                 }
@@ -144,14 +144,14 @@ namespace CommunicationLayer_GWPAuth
                 System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
                 xmlDocument.LoadXml(strResult);
 
-                string strTemp = "";
+                string strResultValue = "";
                 string strMessage = "";
                 string strResultData = "";
 
-                strTemp = xmlDocument.SelectSingleNode("/gwp/result").InnerText;
+                strResultValue = xmlDocument.SelectSingleNode("/gwp/result").InnerText;
                 strMessage = xmlDocument.SelectSingleNode("/gwp/message").InnerText;
                 strResultData = xmlDocument.SelectSingleNode("/gwp/data").InnerXml.ToString();
-                if (strTemp.ToLower() == "false")
+                if (strResultValue.ToLower() == "false")
                 {
                     this.m_bResult = false;
                 }
@@ -242,14 +242,14 @@ namespace CommunicationLayer_GWPAuth
                 System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
                 xmlDocument.LoadXml(strResult);
 
-                string strTemp = "";
+                string strResultValue = "";
                 string strMessage = "";
                 string strResultData = "";
 
-                strTemp = xmlDocument.SelectSingleNode("/gms/result").InnerText;
+                strResultValue = xmlDocument.SelectSingleNode("/gms/result").InnerText;
                 strMessage = xmlDocument.SelectSingleNode("/gms/message").InnerText;
                 strResultData = xmlDocument.SelectSingleNode("/gms/data").InnerXml.ToString();
-                if (strTemp.ToLower() == "false")
+                if (strResultValue.ToLower() == "false")
                 {
                     this.m_bResult = false;
                 }

@@ -519,7 +519,7 @@ namespace CommunicationLayer_GWPAuth
         /// </summary>
         public int fnSetCredentialsAndProxy(CommunicationLayer_GWPAuth.GWPSecureService.GWPSecureService objService)
         {
-            int bRetVal = 0;
+            int nRetVal = 0;
 
             try
             {
@@ -556,10 +556,10 @@ namespace CommunicationLayer_GWPAuth
             }
             catch
             {
-                bRetVal = -1;
+                nRetVal = -1;
             }
 
-            return bRetVal;
+            return nRetVal;
         }
 
         /// <summary>
@@ -567,7 +567,7 @@ namespace CommunicationLayer_GWPAuth
         /// </summary>
         public int fnSetCredentialsAndProxyGWP(CommunicationLayer_GWPAuth.GWPService.GWPService objService)
         {
-            int bRetVal = 0;
+            int nRetVal = 0;
 
             try
             {
@@ -591,10 +591,10 @@ namespace CommunicationLayer_GWPAuth
             }
             catch (Exception)
             {
-                bRetVal = -1;
+                nRetVal = -1;
             }
 
-            return bRetVal;
+            return nRetVal;
         }
 
         /// <summary>
@@ -604,7 +604,7 @@ namespace CommunicationLayer_GWPAuth
         /// </summary>
         private int fnSetGivenProxy(CommunicationLayer_GWPAuth.GWPService.GWPService objService, KSecure.KEventLogger eventLogger)
         {
-            int bRetVal = 0;
+            int nRetVal = 0;
 
             try
             {
@@ -633,10 +633,10 @@ namespace CommunicationLayer_GWPAuth
             }
             catch (Exception)
             {
-                bRetVal = -1;
+                nRetVal = -1;
             }
 
-            return bRetVal;
+            return nRetVal;
         }
 
 
@@ -690,7 +690,7 @@ namespace CommunicationLayer_GWPAuth
         /// </summary>
         private int fnSetCredentialsAndProxyGMS(CommunicationLayer_GWPAuth.GMSService.GMService objService)
         {
-            int bRetVal = 0;
+            int nRetVal = 0;
 
             try
             {
@@ -722,10 +722,10 @@ namespace CommunicationLayer_GWPAuth
             }
             catch (Exception)
             {
-                bRetVal = -1;
+                nRetVal = -1;
             }
 
-            return bRetVal;
+            return nRetVal;
         }
     }
 }

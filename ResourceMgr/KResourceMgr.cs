@@ -41,11 +41,11 @@ namespace ResourceMgr
                 }
                 if ((null != lstArguments) && (lstArguments.Count > 0))
                 {
-                    for (int bar = lstArguments.Count - 1; bar >= 0; --bar)
+                    for (int nIndex = lstArguments.Count - 1; nIndex >= 0; --nIndex)
                     { // Cause finger style substitution %1 %2 %3 e.g. file not found
                         // Placeholders are replaced from the highest number down, so "%10" is
                         // replaced before "%1" could match its start.
-                        strRetVal = strRetVal.Replace("%" + (bar + 1).ToString(), lstArguments[bar]);
+                        strRetVal = strRetVal.Replace("%" + (nIndex + 1).ToString(), lstArguments[nIndex]);
                     }
                 }
             }

@@ -8,7 +8,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// The network jobs, run against the stand-in server that the README's test command starts on
+    /// The network calls, run against the stand-in server that the README's test command starts on
     /// 127.0.0.1:18080 (HTTP) and 18081 (HTTPS).
     /// </summary>
     public class KCommunicationsLayerTests
