@@ -28,18 +28,14 @@ namespace CommunicationLayer_GWPAuth
         {
             get
             {
-                string strUsername = m_strUsername;
-                string strPassword = m_strPassword;
-
-                if (!String.IsNullOrEmpty(strUsername))
+                if (!String.IsNullOrEmpty(m_strUsername))
                 {
                     if (m_objEventLogger != null)
                     {
                         m_objEventLogger.fnLog("In get method for Credentials, Setting credentials provided by user.", KSecure.KEventLogger.INFORMATION);
                     }
 
-                    NetworkCredential objNetworkCredential = new NetworkCredential(strUsername, strPassword);
-                    return objNetworkCredential;
+                    return new NetworkCredential(m_strUsername, m_strPassword);
                 }
                 else
                 {
@@ -63,15 +59,12 @@ namespace CommunicationLayer_GWPAuth
         /// </summary>
         public Uri GetProxy(Uri destination)
         {
-            string strProxyUri = m_strProxyURI;
-
             if (m_objEventLogger != null)
             {
-                m_objEventLogger.fnLog("In get method for Proxy, Returning ." + strProxyUri, KSecure.KEventLogger.INFORMATION);
+                m_objEventLogger.fnLog("In get method for Proxy, Returning ." + m_strProxyURI, KSecure.KEventLogger.INFORMATION);
             }
 
-            Uri uriProxy = new Uri(strProxyUri);
-            return uriProxy;
+            return new Uri(m_strProxyURI);
         }
 
         /// <summary>
@@ -83,17 +76,16 @@ namespace CommunicationLayer_GWPAuth
         {
             try
             {
-                string strProxyBypasslist = m_strBypasslist;
-                if (!String.IsNullOrEmpty(strProxyBypasslist))
+                if (!String.IsNullOrEmpty(m_strBypasslist))
                 {
                     char [] chDelimiter = { ',', ';', ' ', '|' };
                     
-                    string[] strBypassHosts = strProxyBypasslist.Split(chDelimiter, StringSplitOptions.RemoveEmptyEntries);
+                    string[] strBypassHosts = m_strBypasslist.Split(chDelimiter, StringSplitOptions.RemoveEmptyEntries);
                     string strHost = host.Host;
 
                     if (m_objEventLogger != null)
                     {
-                        m_objEventLogger.fnLog("Checking in bypasslist for proxy, List: " + strProxyBypasslist + ", host: " + strHost, KSecure.KEventLogger.INFORMATION);
+                        m_objEventLogger.fnLog("Checking in bypasslist for proxy, List: " + m_strBypasslist + ", host: " + strHost, KSecure.KEventLogger.INFORMATION);
                     }
 
                     foreach (string strBypassHost in strBypassHosts)

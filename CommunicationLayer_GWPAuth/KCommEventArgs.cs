@@ -46,7 +46,7 @@ namespace CommunicationLayer_GWPAuth
 
                 strResultValue = xmlDocument.SelectSingleNode("/gwp/result").InnerText;
                 strMessage = xmlDocument.SelectSingleNode("/gwp/message").InnerText;
-                strResultData = xmlDocument.SelectSingleNode("/gwp/data").InnerXml.ToString();
+                strResultData = xmlDocument.SelectSingleNode("/gwp/data").InnerXml;
                 // A CDATA section inside the data element comes back from InnerXml with its
                 // markers as text. InnerText gives only the content.
                 if (strResultData.StartsWith("<![CDATA[", StringComparison.OrdinalIgnoreCase))
@@ -93,10 +93,9 @@ namespace CommunicationLayer_GWPAuth
 
                 strResultValue = xmlDocument.SelectSingleNode("/gwp/result").InnerText;
                 strMessage = xmlDocument.SelectSingleNode("/gwp/message").InnerText;
-                strResultData = "";
                 if (xmlDocument.SelectSingleNode("gwp/data/gwp/response") != null)
                 {
-                    strResultData = xmlDocument.SelectSingleNode("gwp/data/gwp/response").InnerXml.ToString();
+                    strResultData = xmlDocument.SelectSingleNode("gwp/data/gwp/response").InnerXml;
                 }
 
 
@@ -150,7 +149,7 @@ namespace CommunicationLayer_GWPAuth
 
                 strResultValue = xmlDocument.SelectSingleNode("/gwp/result").InnerText;
                 strMessage = xmlDocument.SelectSingleNode("/gwp/message").InnerText;
-                strResultData = xmlDocument.SelectSingleNode("/gwp/data").InnerXml.ToString();
+                strResultData = xmlDocument.SelectSingleNode("/gwp/data").InnerXml;
                 if (strResultValue.ToLower() == "false")
                 {
                     this.m_bResult = false;
@@ -174,21 +173,21 @@ namespace CommunicationLayer_GWPAuth
                     string strClientKey = "";
                     if (nmName != null)
                     {
-                        strClientKey = nmName.InnerText.ToString();
+                        strClientKey = nmName.InnerText;
                     }
 
                     string strToken = "";
                     XmlNode nmToken = xmlData.SelectSingleNode("/gwp/token");
                     if (nmToken != null)
                     {
-                        strToken = nmToken.InnerText.ToString();
+                        strToken = nmToken.InnerText;
                     }
 
                     string strSignedData = "";
                     XmlNode nmResponse = xmlData.SelectSingleNode("/gwp/response");
                     if (nmResponse != null)
                     {
-                        strSignedData = nmResponse.InnerText.ToString();
+                        strSignedData = nmResponse.InnerText;
                     }
                     
                     string strSymmKey = "";
@@ -248,7 +247,7 @@ namespace CommunicationLayer_GWPAuth
 
                 strResultValue = xmlDocument.SelectSingleNode("/gms/result").InnerText;
                 strMessage = xmlDocument.SelectSingleNode("/gms/message").InnerText;
-                strResultData = xmlDocument.SelectSingleNode("/gms/data").InnerXml.ToString();
+                strResultData = xmlDocument.SelectSingleNode("/gms/data").InnerXml;
                 if (strResultValue.ToLower() == "false")
                 {
                     this.m_bResult = false;

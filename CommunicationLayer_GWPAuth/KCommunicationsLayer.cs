@@ -443,7 +443,7 @@ namespace CommunicationLayer_GWPAuth
                         {   
                             if (eventLogger != null)
                             {
-                                eventLogger.fnLog("Got result from server,parsing Parse type " + nParseType.ToString(), KSecure.KEventLogger.INFORMATION);
+                                eventLogger.fnLog("Got result from server,parsing Parse type " + nParseType, KSecure.KEventLogger.INFORMATION);
                             }
 
                             objEventArgs.fnParseResult(strResult);
@@ -540,15 +540,7 @@ namespace CommunicationLayer_GWPAuth
                 }
                 else
                 {
-                    try
-                    {
-                        // DO NOTHING
-                    }
-                    finally
-                    {
-                        objService.Proxy = null;
-                    }
-                    
+                    objService.Proxy = null;
                 }
                 //// Proxy patch end
 
@@ -706,15 +698,7 @@ namespace CommunicationLayer_GWPAuth
                 }
                 else
                 {
-                    try
-                    {
-                        // Do nothing.
-                    }
-                    finally
-                    {
-                        objService.Proxy = null;
-                    }
-                    
+                    objService.Proxy = null;
                 }
                 //// Proxy patch end
 

@@ -45,7 +45,7 @@ namespace ResourceMgr
                     { // Cause finger style substitution %1 %2 %3 e.g. file not found
                         // Placeholders are replaced from the highest number down, so "%10" is
                         // replaced before "%1" could match its start.
-                        strRetVal = strRetVal.Replace("%" + (nIndex + 1).ToString(), lstArguments[nIndex]);
+                        strRetVal = strRetVal.Replace("%" + (nIndex + 1), lstArguments[nIndex]);
                     }
                 }
             }
